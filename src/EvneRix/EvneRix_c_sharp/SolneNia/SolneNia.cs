@@ -9,6 +9,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
+using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using System.Net;
 
