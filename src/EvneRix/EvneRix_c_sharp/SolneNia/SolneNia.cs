@@ -140,7 +140,7 @@ namespace EvneRix
                     string tempUnit = "metric"; 
                     if (degreeUnit == "f")
                         tempUnit = "imperial";
-                    string URL = "https://api.openweathermap.org/data/2.5/weather?q=" + newloc + "&appid=YOUR_OPENWEATHERMAP_APP_ID&units=" + tempUnit +
+                    string URL = (System.Web.Configuration.WebConfigurationManager.AppSettings["OpenWeatherMapUrl"] ?? "https://api.openweathermap.org") + "/data/2.5/weather?q=" + newloc + "&appid=YOUR_OPENWEATHERMAP_APP_ID&units=" + tempUnit +
                         "&lang=en&mode=xml"; 
 
                     if (trace) dmp += "<li>" + HttpUtility.HtmlEncode(URL);
