@@ -404,14 +404,15 @@ namespace EvneRix
                     {
                         XmlDocument weatherXml = xmlList[i];
 
+                        string locColour = colour;
                         try
                         {
                             if (string.IsNullOrEmpty(colour))
-                                colour = weatherLocation.Split(';')[i].Split(':')[1];
+                                locColour = weatherLocation.Split(';')[i].Split(':')[1];
                         }
                         catch { }
 
-                        RenderWeeksWeather(weatherXml, colour, locations);
+                        RenderWeeksWeather(weatherXml, locColour, locations);
                     }
 
                     string xmlstr = HttpContext.Current.Server.MapPath("~\\_layouts");
