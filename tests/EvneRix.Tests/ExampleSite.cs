@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
@@ -57,6 +58,14 @@ namespace EvneRix.Tests
         public string Get(string url)
         {
             HttpResponseMessage response = http.GetAsync(url).Result;
+            response.EnsureSuccessStatusCode();
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        // The page's text after posting its form.
+        public string Post(string url, IDictionary<string, string> form)
+        {
+            HttpResponseMessage response = http.PostAsync(url, new FormUrlEncodedContent(form)).Result;
             response.EnsureSuccessStatusCode();
             return response.Content.ReadAsStringAsync().Result;
         }

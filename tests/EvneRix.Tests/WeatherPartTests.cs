@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -103,7 +105,14 @@ namespace EvneRix.Tests
         [Fact]
         public void EditViewShowsTheAboutPanel()
         {
-            Assert.Matches("<div id=\"Weather_editorPart\">\\s*AE Weather \\(Metro\\) Web Part<br>.*Version 1.1.0", site.Get("?edit=1"));
+            string about = "<div id=\"Weather_editorPart\">\\s*AE Weather \\(Metro\\) Web Part<br>.*Version 1.1.0";
+            string page = site.Get("?edit=1");
+            Assert.Matches(about, page);
+            // Apply posts the tool pane back with the page's hidden fields, as a browser sends the form.
+            var form = Regex.Matches(page, "<input type=\"(?:hidden|submit)\" name=\"([^\"]*)\"[^>]*value=\"([^\"]*)\"")
+                .ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
+            Assert.Contains("Weather_apply", form.Keys);
+            Assert.Matches(about, site.Post("Default.aspx?edit=1", form));
         }
     }
 }
