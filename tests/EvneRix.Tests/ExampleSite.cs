@@ -57,15 +57,17 @@ namespace EvneRix.Tests
         // The page's text; the part renders inside the page, so the page itself always answers 200.
         public string Get(string url)
         {
-            HttpResponseMessage response = http.GetAsync(url).Result;
-            response.EnsureSuccessStatusCode();
-            return response.Content.ReadAsStringAsync().Result;
+            return Text(http.GetAsync(url).Result);
         }
 
         // The page's text after posting its form.
         public string Post(string url, IDictionary<string, string> form)
         {
-            HttpResponseMessage response = http.PostAsync(url, new FormUrlEncodedContent(form)).Result;
+            return Text(http.PostAsync(url, new FormUrlEncodedContent(form)).Result);
+        }
+
+        static string Text(HttpResponseMessage response)
+        {
             response.EnsureSuccessStatusCode();
             return response.Content.ReadAsStringAsync().Result;
         }
