@@ -181,7 +181,7 @@ namespace EvneRix
             return returnValue;
         }
 
-        private void RenderWeeksWeather(XmlDocument weatherXmLdoc, string colour, XElement locations)
+        private void RenderWeeksWeather(XmlDocument weatherXmlDoc, string colour, XElement locations)
         {
             if (trace) dmp += "<li>RenderWeather";
 
@@ -190,7 +190,7 @@ namespace EvneRix
                 colour = "blue";
             }
 
-            XmlNodeList nodes = weatherXmLdoc.SelectNodes("current/city");
+            XmlNodeList nodes = weatherXmlDoc.SelectNodes("current/city");
 
             string citystr = nodes[0].Attributes["name"].InnerText;
 
@@ -202,13 +202,13 @@ namespace EvneRix
             string tempMax = "";
             string currentCondition = "";
 
-            nodes = weatherXmLdoc.SelectNodes("current/weather");
+            nodes = weatherXmlDoc.SelectNodes("current/weather");
             string weatherNumber = nodes[0].Attributes["number"].InnerText;
             int nStop = int.Parse(weatherNumber);
             weatherCode = ConvertWeatherCode(nStop, true);
 
             //Current Temperature
-            nodes = weatherXmLdoc.SelectNodes("current/temperature");
+            nodes = weatherXmlDoc.SelectNodes("current/temperature");
             currTemp = nodes[0].Attributes["value"].InnerText;
             double n = float.Parse(currTemp, CultureInfo.InvariantCulture);
             n = Math.Round(n, 0);
@@ -500,19 +500,19 @@ namespace EvneRix
                     string tileBackground = "background:" + cssColour + " !important";
                     string todayBackground = cssColour;
 
-                    string bgimaqqe = HttpContext.Current.Request.QueryString["bgc"];
+                    string bgimage = HttpContext.Current.Request.QueryString["bgc"];
 
-                    if (!string.IsNullOrEmpty(bgimaqqe))
+                    if (!string.IsNullOrEmpty(bgimage))
                     {
-                        if (bgimaqqe.Contains("/hue="))
+                        if (bgimage.Contains("/hue="))
                         {
-                            int ind = bgimaqqe.IndexOf("/hue=");
-                            string huestring = bgimaqqe.Substring(ind + 5);
-                            bgimaqqe = bgimaqqe.Substring(0, ind);
+                            int ind = bgimage.IndexOf("/hue=");
+                            string huestring = bgimage.Substring(ind + 5);
+                            bgimage = bgimage.Substring(0, ind);
                             tileBackground = "-webkit-filter:sepia(1) hue-rotate(" + CssEscape(huestring, CssUrlChars) + "deg);";
                         }
 
-                        tileBackground += "background-image:url(" + CssEscape(bgimaqqe, CssUrlChars) + ")";
+                        tileBackground += "background-image:url(" + CssEscape(bgimage, CssUrlChars) + ")";
                         todayBackground = "transparent";
                     }
 
