@@ -204,8 +204,8 @@ namespace EvneRix
 
             nodes = weatherXmlDoc.SelectNodes("current/weather");
             string weatherNumber = nodes[0].Attributes["number"].InnerText;
-            int nStop = int.Parse(weatherNumber);
-            weatherCode = ConvertWeatherCode(nStop, true);
+            int conditionCode = int.Parse(weatherNumber);
+            weatherCode = ConvertWeatherCode(conditionCode, true);
 
             //Current Temperature
             nodes = weatherXmlDoc.SelectNodes("current/temperature");
@@ -415,22 +415,22 @@ namespace EvneRix
                         RenderWeeksWeather(weatherXml, locColour, locations);
                     }
 
-                    string xmlstr = HttpContext.Current.Server.MapPath("~\\_layouts");
+                    string layoutsPath = HttpContext.Current.Server.MapPath("~\\_layouts");
 
                     if (SPVersion == 15)
                     {
-                        xmlstr = xmlstr.Replace("\\14", "\\15");
+                        layoutsPath = layoutsPath.Replace("\\14", "\\15");
                     }
                     else if (SPVersion == 16)
                     {
-                        xmlstr = xmlstr.Replace("\\14", "\\16");
+                        layoutsPath = layoutsPath.Replace("\\14", "\\16");
                     }
 
-                    xmlstr = xmlstr.Replace("\\layouts", "");
+                    layoutsPath = layoutsPath.Replace("\\layouts", "");
 
-                    string ms = ConvertXml(locations.ToString(), xmlstr + "\\images\\EvneRix\\Weather.xslt");
+                    string html = ConvertXml(locations.ToString(), layoutsPath + "\\images\\EvneRix\\Weather.xslt");
 
-                    this.Controls.Add(new LiteralControl(ms));
+                    this.Controls.Add(new LiteralControl(html));
                 }
                 catch (Exception e)
                 {
