@@ -363,10 +363,10 @@ namespace EvneRix
 
             weatherLocation = WeatherLocation;
 
-            string str = HttpContext.Current.Request.QueryString["loc"];
-            if (!string.IsNullOrEmpty(str))
+            string qsLoc = HttpContext.Current.Request.QueryString["loc"];
+            if (!string.IsNullOrEmpty(qsLoc))
             {
-                weatherLocation = HttpContext.Current.Request.QueryString["loc"];
+                weatherLocation = qsLoc;
                 int colInd = weatherLocation.IndexOf(":");
                 if (colInd > 0)
                 {
@@ -396,8 +396,6 @@ namespace EvneRix
                     XElement locations = new XElement("Locations");
 
                     locations.SetAttributeValue("DisplayType", mlayout);
-
-                    xmlList = new List<XmlDocument>();
 
                     xmlList = GetLocationXml();
                     for (int i = 0; i < xmlList.Count; i++)
